@@ -1,0 +1,886 @@
+using GooglePlayGames;
+using GooglePlayGames.BasicApi;
+using GooglePlayGames.BasicApi.SavedGame;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+public class GameCenterAchievement : MonoBehaviour
+{
+	/// <summary>
+	/// Static, so the fetched list survives scene reloads and is shared by every instance.
+	/// GetAllData skips the fetch while it holds any entry. Opened entries go to the front and
+	/// freshly saved ones to the back.
+	/// </summary>
+	private static List<ISavedGameMetadata> usedDataList = new List<ISavedGameMetadata>();
+	private List<string> saveDataList = new List<string>();
+	private List<string> loadDataList = new List<string>();
+	private List<string> deleteDataList = new List<string>();
+	private List<string> openDataList = new List<string>();
+	private Game game;
+	private ShopMenuController shopMenuController;
+	private CommonScreenObject commonScreenObject;
+	private UIButton googlePlayButton;
+	private UIButton googlePlayButtonLogout;
+	private int openDataCount;
+	private bool openStarted;
+	private bool syncDelayed;
+	private bool saveDelayed;
+	private bool loadDelayed;
+	private DateTime cloudTimestamp;
+	private ISavedGameMetadata cloudDir;
+	private Coroutine loadingRoutine;
+
+	private void Awake()
+	{
+		this.game = GameObject.Find("Game").GetComponent<Game>();
+		this.commonScreenObject = GameObject.Find("CommonScreenObject").GetComponent<CommonScreenObject>();
+	}
+
+	private void Start()
+	{
+		Debug.Log("GCA START");
+		// Saved games must be enabled in the configuration before Activate, or the SavedGame
+		// client is unavailable.
+		PlayGamesClientConfiguration configuration = new PlayGamesClientConfiguration.Builder().EnableSavedGames().Build();
+		PlayGamesPlatform.InitializeInstance(configuration);
+		PlayGamesPlatform.Activate();
+		Debug.Log("GOOGLESIGNINREQUEST: " + PlayerPrefs.GetString("GOOGLESIGNINREQUEST", "TRUE"));
+		// Automatic sign-in is skipped after a failed attempt or an explicit sign-out, both of
+		// which store "FALSE".
+		if (PlayerPrefs.GetString("GOOGLESIGNINREQUEST", "TRUE") == "TRUE")
+		{
+			this.SignIn(false);
+		}
+	}
+
+	public void SignIn(bool restart = false)
+	{
+		Debug.Log("SIGNIN: START " + Social.localUser.authenticated);
+		this.StartOpenLoading();
+		if (!Social.localUser.authenticated)
+		{
+			Social.localUser.Authenticate(delegate(bool success)
+			{
+				Debug.Log("SIGNIN: AUTH " + success);
+				if (success)
+				{
+					CommonAPI.debug("SUCCESSFULLY SIGNED IN");
+					PlayerPrefs.SetString("GOOGLESIGNEDIN", "TRUE");
+					PlayerPrefs.SetString("GOOGLESIGNINREQUEST", "TRUE");
+					this.GetAllData();
+					// GetAllData has just cleared openStarted, so this sync waits in syncDelayed
+					// until the fetch returns.
+					if (restart)
+					{
+						this.SyncAllData();
+					}
+				}
+				else
+				{
+					CommonAPI.debug("UNSUCCESSFUL");
+					PlayerPrefs.SetString("GOOGLESIGNEDIN", "FALSE");
+					PlayerPrefs.SetString("GOOGLESIGNINREQUEST", "FALSE");
+					this.StopOpenLoading();
+				}
+			});
+		}
+		else
+		{
+			this.GetAllData();
+		}
+	}
+
+	public void SigningOut()
+	{
+		CommonAPI.debug("Calling signing out");
+		if (Social.localUser.authenticated)
+		{
+			PlayGamesPlatform.Instance.SignOut();
+			PlayerPrefs.SetString("GOOGLESIGNEDIN", "FALSE");
+			PlayerPrefs.SetString("GOOGLESIGNINREQUEST", "FALSE");
+		}
+	}
+
+	public void UnlockAchievements(string id)
+	{
+		Social.ReportProgress(id, 100.0, delegate(bool success)
+		{
+			CommonAPI.debug("Unlocking Achievement");
+		});
+	}
+
+	public void IncrementAchievements(string id, int stepsToIncrement)
+	{
+		PlayGamesPlatform.Instance.IncrementAchievement(id, stepsToIncrement, delegate
+		{
+		});
+	}
+
+	public void showAchievementsUI()
+	{
+		if (Social.localUser.authenticated)
+		{
+			CommonAPI.debug("ACHIEVEMENTSUI");
+			// Earned achievements are reported first so the UI shows them as unlocked.
+			this.checkAchievementStatus();
+			Social.ShowAchievementsUI();
+		}
+	}
+
+	public void checkAchievementStatus()
+	{
+		Debug.Log("CHECKING ACHIEVEMENTS");
+		// The controller is looked up once and cached. If it is absent from the scene, no
+		// achievements are checked.
+		if (this.shopMenuController == null)
+		{
+			GameObject gameObject = GameObject.Find("ShopMenuController");
+			if (gameObject == null)
+			{
+				return;
+			}
+			this.shopMenuController = gameObject.GetComponent<ShopMenuController>();
+		}
+		foreach (Achievement achievement in this.game.getGameData().getAchievementList())
+		{
+			CommonAPI.debug("ACHIEVEMENTS: " + achievement.getAchivementRefID());
+			bool flag = this.shopMenuController.checkUnlockCondition(achievement.getSuccessCondition(), achievement.getReqCount(), achievement.getCheckString(), achievement.getCheckNum(), 0);
+			if (flag)
+			{
+				CommonAPI.debug("completed");
+				CommonAPI.debug("String check: " + achievement.getSteamID());
+				this.UnlockAchievements(CommonAPI.convertAchievementRefIdToAndroidID(achievement.getAchivementRefID()));
+			}
+		}
+	}
+
+	public void GetAllData()
+	{
+		Debug.Log("GET ALL DATA");
+		if (!Social.localUser.authenticated)
+		{
+			return;
+		}
+		// The cached list is reused, so sync may proceed immediately.
+		if (GameCenterAchievement.usedDataList.Count > 0)
+		{
+			Debug.Log("ALL DATA ALREADY OBTAINED");
+			this.StopOpenLoading();
+			this.openStarted = true;
+			return;
+		}
+		this.openStarted = false;
+		((PlayGamesPlatform)Social.Active).SavedGame.FetchAllSavedGames(DataSource.ReadCacheOrNetwork, new Action<SavedGameRequestStatus, List<ISavedGameMetadata>>(this.ProcessGetAllData));
+	}
+
+	private void ProcessGetAllData(SavedGameRequestStatus status, List<ISavedGameMetadata> dataList)
+	{
+		// On failure openStarted stays false, so a delayed sync never runs and the panel stays up.
+		if (status != SavedGameRequestStatus.Success)
+		{
+			return;
+		}
+		Debug.Log("GET ALL DATA FINISHED");
+		this.openStarted = true;
+		this.openDataCount = dataList.Count;
+		for (int i = 0; i < dataList.Count; i++)
+		{
+			GameCenterAchievement.usedDataList.Add(dataList[i]);
+		}
+		this.StopOpenLoading();
+		if (this.syncDelayed)
+		{
+			this.SyncAllData();
+			this.syncDelayed = false;
+		}
+	}
+
+	public void OpenAllData()
+	{
+		if (!Social.localUser.authenticated)
+		{
+			return;
+		}
+		Debug.Log("OPEN ALL DATA");
+		this.openDataList.Clear();
+		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+		{
+			Debug.Log("OPEN DATA " + GameCenterAchievement.usedDataList[i].Filename + ": " + GameCenterAchievement.usedDataList[i].IsOpen);
+			if (!GameCenterAchievement.usedDataList[i].IsOpen)
+			{
+				if (this.DataOutdated(GameCenterAchievement.usedDataList[i]))
+				{
+					// Outdated files go first so they are opened before the rest.
+					this.openDataList.Insert(0, GameCenterAchievement.usedDataList[i].Filename);
+				}
+				else
+				{
+					this.openDataList.Add(GameCenterAchievement.usedDataList[i].Filename);
+				}
+			}
+		}
+		if (this.openDataList.Count > 0)
+		{
+			this.OpenData(this.openDataList[0]);
+		}
+		else
+		{
+			Debug.Log("NOTHING TO OPEN");
+		}
+	}
+
+	private void OpenData(string file)
+	{
+		if (!Social.localUser.authenticated)
+		{
+			return;
+		}
+		((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(file, DataSource.ReadCacheOrNetwork, true, new ConflictCallback(this.ResolveConflict), new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.ProcessOpenData));
+	}
+
+	private void ProcessOpenData(SavedGameRequestStatus status, ISavedGameMetadata data)
+	{
+		if (status != SavedGameRequestStatus.Success)
+		{
+			return;
+		}
+		Debug.Log("OPEN DATA DEBUG " + data.Filename + ": " + data.IsOpen);
+		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+		{
+			if (GameCenterAchievement.usedDataList[i].Filename == data.Filename)
+			{
+				// The closed metadata is replaced by the opened one, which moves to the front.
+				GameCenterAchievement.usedDataList.RemoveAt(i);
+				break;
+			}
+		}
+		GameCenterAchievement.usedDataList.Insert(0, data);
+		if (this.openDataList.Count > 0)
+		{
+			this.openDataList.RemoveAt(0);
+			// A save or load requested while opening takes over after the current file. The rest
+			// of openDataList is dropped here and reopened the next time the panel stops.
+			if (!this.saveDelayed && !this.loadDelayed && this.openDataList.Count > 0)
+			{
+				this.OpenData(this.openDataList[0]);
+			}
+			else if (this.saveDelayed)
+			{
+				Debug.Log("OPEN INTERRUPTED FOR SAVE");
+				this.openDataList.Clear();
+				this.saveDelayed = false;
+				this.SaveAllLocalData();
+			}
+			else if (this.loadDelayed)
+			{
+				Debug.Log("OPEN INTERRUPTED FOR LOAD");
+				this.openDataList.Clear();
+				this.loadDelayed = false;
+				this.LoadAllCloudData(false);
+			}
+			else if (this.openDataList.Count <= 0)
+			{
+				Debug.Log("OPEN COMPLETE");
+			}
+		}
+	}
+
+	private void ResolveConflict(IConflictResolver resolver, ISavedGameMetadata original, byte[] originalData, ISavedGameMetadata unmerged, byte[] unmergedData)
+	{
+		Debug.Log("RESOLVE CONFLICT: " + original.Filename + " - " + unmerged.Filename);
+		Debug.Log("RESOLVE CONFLICT TIME: " + original.LastModifiedTimestamp + " - " + unmerged.LastModifiedTimestamp);
+		// A side with no data always loses. Otherwise the later change wins, and a tie keeps the
+		// original.
+		if (originalData == null)
+		{
+			resolver.ChooseMetadata(unmerged);
+		}
+		else if (unmergedData == null)
+		{
+			resolver.ChooseMetadata(original);
+		}
+		else if (unmerged.LastModifiedTimestamp > original.LastModifiedTimestamp)
+		{
+			resolver.ChooseMetadata(unmerged);
+		}
+		else
+		{
+			resolver.ChooseMetadata(original);
+		}
+	}
+
+	public void DeleteUnusedData(bool deleteAll = false)
+	{
+		if (!Social.localUser.authenticated)
+		{
+			return;
+		}
+		// An empty deleteDataList returns even when deleteAll is true.
+		if (this.deleteDataList.Count <= 0)
+		{
+			return;
+		}
+		Debug.Log("DELETE UNUSED DATA");
+		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+		{
+			if (this.deleteDataList.Contains(GameCenterAchievement.usedDataList[i].Filename) || deleteAll)
+			{
+				Debug.Log("DELETE DATA: " + GameCenterAchievement.usedDataList[i].Filename);
+				// Only open metadata can be deleted directly. A closed entry is opened first and
+				// deleted in DeleteData.
+				if (GameCenterAchievement.usedDataList[i].IsOpen)
+				{
+					((PlayGamesPlatform)Social.Active).SavedGame.Delete(GameCenterAchievement.usedDataList[i]);
+				}
+				else
+				{
+					((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(GameCenterAchievement.usedDataList[i].Filename, DataSource.ReadCacheOrNetwork, true, new ConflictCallback(this.ResolveConflict), new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.DeleteData));
+				}
+				// Step back so the element shifted into slot i is not skipped.
+				GameCenterAchievement.usedDataList.RemoveAt(i);
+				i--;
+			}
+		}
+		this.deleteDataList.Clear();
+		for (int j = 0; j < GameCenterAchievement.usedDataList.Count; j++)
+		{
+			Debug.Log("OPENDATALIST AT DELETE: " + GameCenterAchievement.usedDataList[j].Filename);
+		}
+	}
+
+	public void DeleteData(SavedGameRequestStatus status, ISavedGameMetadata gameData)
+	{
+		if (status != SavedGameRequestStatus.Success)
+		{
+			Debug.Log("CLOUD DELETE ERROR: " + status);
+			return;
+		}
+		((PlayGamesPlatform)Social.Active).SavedGame.Delete(gameData);
+	}
+
+	private void DeleteUnusedLocalData()
+	{
+		foreach (string text in Directory.GetFiles(CommonAPI.GetInternalPath()))
+		{
+			string[] array2 = text.Split('/');
+			string text2 = array2[array2.Length - 1];
+			// Only WS_*.txt files with no cloud counterpart are removed, along with their prefs
+			// keys.
+			if (text2.StartsWith("WS_") && text2.EndsWith(".txt") && !this.CloudDataUsed(text2))
+			{
+				System.IO.File.Delete(CommonAPI.GetInternalPath() + "/" + text2);
+				string filePrefsKey = CommonAPI.GetFilePrefsKey(text2);
+				Debug.Log("DELETELOCAL: " + filePrefsKey);
+				PlayerPrefs.DeleteKey(filePrefsKey);
+				PlayerPrefs.DeleteKey(text2 + "Timestamp");
+			}
+		}
+	}
+
+	private bool CloudDataUsed(string fileName)
+	{
+		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+		{
+			if (GameCenterAchievement.usedDataList[i].Filename == fileName)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private bool DataOutdated(ISavedGameMetadata data)
+	{
+		DateTime dateTime = data.LastModifiedTimestamp;
+		// LastModifiedTimestamp.ToString() keeps only whole seconds, so milliseconds are dropped
+		// before comparing with the stored string. For example, 12:00:05.700 becomes 12:00:05, and
+		// a stored 12:00:05 or 12:00:06 both count as up to date.
+		dateTime = dateTime.AddMilliseconds(-(double)data.LastModifiedTimestamp.Millisecond);
+		DateTime result = new DateTime();
+		bool flag = false;
+		// A missing or unparsable stored timestamp always counts as outdated.
+		if (!DateTime.TryParse(PlayerPrefs.GetString(data.Filename + "Timestamp", string.Empty), out result))
+		{
+			flag = true;
+		}
+		else
+		{
+			// This uses the same one-second allowance as the check in SyncAllData.
+			flag = (dateTime != result && dateTime.AddSeconds(1.0) != result);
+		}
+		Debug.Log("LOCAL DATA " + data.Filename + " OUTDATED: " + flag);
+		return flag;
+	}
+
+	public void SyncAllData()
+	{
+		Debug.Log("SYNC LOGGED IN: " + Social.localUser.authenticated);
+		if (!Social.localUser.authenticated)
+		{
+			return;
+		}
+		Debug.Log("SYNC ALL DATA");
+		if (!this.openStarted)
+		{
+			Debug.Log("SYNC: NOT ALL OPENED");
+			this.syncDelayed = true;
+			return;
+		}
+		DateTime result = new DateTime();
+		bool flag = DateTime.TryParse(PlayerPrefs.GetString("UPDATELOCAL", string.Empty), out result);
+		bool flag2 = GameCenterAchievement.usedDataList.Count > 0;
+		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+		{
+			Debug.Log("SYNC DATA: " + GameCenterAchievement.usedDataList[i].Filename + " - (" + GameCenterAchievement.usedDataList[i].LastModifiedTimestamp + ")");
+			// Index 0 seeds the maximum, so cloudTimestamp ends as the newest cloud change. With
+			// an empty list it keeps its previous value.
+			if (i == 0 || GameCenterAchievement.usedDataList[i].LastModifiedTimestamp > this.cloudTimestamp)
+			{
+				this.cloudTimestamp = GameCenterAchievement.usedDataList[i].LastModifiedTimestamp;
+			}
+		}
+		this.cloudTimestamp = this.cloudTimestamp.AddMilliseconds(-(double)this.cloudTimestamp.Millisecond);
+		Debug.Log("LOCAL TIMESTAMP " + flag + ": " + result.ToString() + "-" + result.Millisecond);
+		Debug.Log("CLOUD TIMESTAMP " + flag2 + ": " + this.cloudTimestamp.ToString() + "-" + this.cloudTimestamp.Millisecond);
+		Debug.Log("TIMESTAMP EQUAL: " + (this.cloudTimestamp == result || this.cloudTimestamp.AddSeconds(1.0) == result));
+		// SYNCMODE persists across restarts, so an unfinished bulk save or load resumes here. It
+		// is cleared only when the chain finishes.
+		if (PlayerPrefs.GetString("SYNCMODE") == "SAVEALL")
+		{
+			Debug.Log("SAVE ALL WAS INTERRUPTED");
+			this.SaveAllLocalData();
+		}
+		else if (PlayerPrefs.GetString("SYNCMODE") == "LOADALL")
+		{
+			Debug.Log("LOAD ALL WAS INTERRUPTED");
+			this.LoadAllCloudData(true);
+		}
+		else if (this.ResumeInterruptedSave())
+		{
+			this.StartOpenLoading();
+			// The normal sync runs again once that resumed save completes.
+			this.syncDelayed = true;
+		}
+		else
+		{
+			// With no cloud saves, all local files are uploaded.
+			if (!flag2)
+			{
+				this.SaveAllLocalData();
+				return;
+			}
+			// The player is asked only when the newest cloud change differs from the last recorded
+			// sync.
+			if (flag2 && flag)
+			{
+				if (this.cloudTimestamp != result && this.cloudTimestamp.AddSeconds(1.0) != result)
+				{
+					GameObject.Find("ViewController").GetComponent<ViewController>().showICloudMenu(false);
+				}
+				return;
+			}
+			// With no sync recorded yet, cloud data is loaded silently only into an empty local
+			// store.
+			if (flag2 && !flag)
+			{
+				if (CommonAPI.LocalEmpty())
+				{
+					this.LoadAllCloudData(false);
+				}
+				else
+				{
+					GameObject.Find("ViewController").GetComponent<ViewController>().showICloudMenu(false);
+				}
+			}
+		}
+	}
+
+	public void LoadAllCloudData(bool ignoreOutdated = false)
+	{
+		if (!Social.localUser.authenticated)
+		{
+			return;
+		}
+		Debug.Log("LOAD ALL DATA");
+		this.DeleteUnusedLocalData();
+		// Loading waits while files are still being opened. ProcessOpenData resumes it through
+		// loadDelayed.
+		if (this.openDataList.Count > 0)
+		{
+			Debug.Log("LOAD ALL INTERRUPTED FOR OPEN");
+			this.StartOpenLoading();
+			this.loadDelayed = true;
+		}
+		else
+		{
+			this.loadDataList.Clear();
+			if (GameCenterAchievement.usedDataList.Count == 0)
+			{
+				Debug.Log("NO DATA TO LOAD");
+			}
+			else
+			{
+				Debug.Log("LOAD ALL DATA START");
+				for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+				{
+					if (this.DataOutdated(GameCenterAchievement.usedDataList[i]) || ignoreOutdated)
+					{
+						this.loadDataList.Add(GameCenterAchievement.usedDataList[i].Filename);
+					}
+				}
+				if (this.loadDataList.Count > 0)
+				{
+					this.StartOpenLoading();
+					Debug.Log("BEGIN LOAD ALL: " + this.loadDataList.Count);
+					PlayerPrefs.SetString("SYNCMODE", "LOADALL");
+					this.LoadData(this.loadDataList[0]);
+				}
+				else
+				{
+					this.StopOpenLoading();
+				}
+				// UPDATELOCAL is recorded as soon as loading starts, before any file has arrived.
+				PlayerPrefs.SetString("UPDATELOCAL", this.cloudTimestamp.ToString());
+			}
+		}
+	}
+
+	public void LoadData(string fileName)
+	{
+		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+		{
+			if (!(GameCenterAchievement.usedDataList[i].Filename != fileName))
+			{
+				if (GameCenterAchievement.usedDataList[i].IsOpen)
+				{
+					Debug.Log("LOAD DATA ALREADY OPENED: " + GameCenterAchievement.usedDataList[i].Filename);
+					this.LoadFromCloud(SavedGameRequestStatus.Success, GameCenterAchievement.usedDataList[i]);
+				}
+				else
+				{
+					Debug.Log("LOAD DATA NOT OPENED: " + GameCenterAchievement.usedDataList[i].Filename);
+					((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(GameCenterAchievement.usedDataList[i].Filename, DataSource.ReadCacheOrNetwork, true, new ConflictCallback(this.ResolveConflict), new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.LoadFromCloud));
+				}
+				// The file's timestamp is stored before its data is read.
+				PlayerPrefs.SetString(GameCenterAchievement.usedDataList[i].Filename + "Timestamp", GameCenterAchievement.usedDataList[i].LastModifiedTimestamp.ToString());
+				break;
+			}
+		}
+	}
+
+	public void LoadFromCloud(SavedGameRequestStatus status, ISavedGameMetadata file)
+	{
+		if (status != SavedGameRequestStatus.Success)
+		{
+			Debug.Log("LOAD DATA ERROR: " + status);
+			// On failure the same head of loadDataList is tried again.
+			this.LoadData(this.loadDataList[0]);
+			return;
+		}
+		Debug.Log("CLOUDLOAD: " + file.Filename);
+		if (!Social.localUser.authenticated)
+		{
+			return;
+		}
+		bool flag = false;
+		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+		{
+			if (GameCenterAchievement.usedDataList[i].Filename == file.Filename)
+			{
+				// A closed list entry is replaced by the opened metadata and moved to the front.
+				// An already open one is left in place.
+				if (!GameCenterAchievement.usedDataList[i].IsOpen)
+				{
+					flag = true;
+					GameCenterAchievement.usedDataList.RemoveAt(i);
+				}
+				break;
+			}
+		}
+		if (flag)
+		{
+			GameCenterAchievement.usedDataList.Insert(0, file);
+		}
+		((PlayGamesPlatform)Social.Active).SavedGame.ReadBinaryData(file, new Action<SavedGameRequestStatus, byte[]>(this.OnLoadComplete));
+	}
+
+	private void OnLoadComplete(SavedGameRequestStatus status, byte[] savedData)
+	{
+		if (status != SavedGameRequestStatus.Success)
+		{
+			Debug.Log("LOAD STATUS: " + status);
+			this.LoadData(this.loadDataList[0]);
+			return;
+		}
+		// Split with a char array splits on any '<', '@' or '>' character, not on the whole
+		// marker. RemoveEmptyEntries drops the empty pieces between them. A field that contains
+		// one of those characters yields more than three parts.
+		string[] array = Encoding.ASCII.GetString(savedData).Split("<@@@@@>".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+		// Nothing is written unless there are exactly filename, prefs value and contents, but the
+		// load chain below still moves on.
+		if (array.Length != 3)
+		{
+			Debug.Log("READ ERROR: " + array.Length);
+			for (int i = 0; i < array.Length; i++)
+			{
+				Debug.Log("READ ERROR: " + array[i]);
+			}
+		}
+		else
+		{
+			Debug.Log(array[0] + " LOAD STATUS: " + status);
+			string filePrefsKey = CommonAPI.GetFilePrefsKey(array[0]);
+			PlayerPrefs.SetString(filePrefsKey, array[1]);
+			CommonAPI.WriteToFile(CommonAPI.GetInternalPath() + "/" + array[0], array[2], true);
+		}
+		// The head entry is the file just handled, so removing it advances the chain.
+		if (this.loadDataList.Count > 0)
+		{
+			this.loadDataList.RemoveAt(0);
+			if (this.loadDataList.Count <= 0)
+			{
+				Debug.Log("LOAD ALL FINISHED");
+				PlayerPrefs.SetString("SYNCMODE", string.Empty);
+				this.StopOpenLoading();
+			}
+			else
+			{
+				this.LoadData(this.loadDataList[0]);
+			}
+		}
+	}
+
+	public void SaveAllLocalData()
+	{
+		Debug.Log("SAVE ALL DATA");
+		if (this.openDataList.Count > 0)
+		{
+			this.StartOpenLoading();
+			Debug.Log("SAVE ALL INTERRUPTED FOR OPEN");
+			this.saveDelayed = true;
+		}
+		else
+		{
+			string[] files = Directory.GetFiles(CommonAPI.GetInternalPath());
+			this.saveDataList.Clear();
+			foreach (string text in files)
+			{
+				string[] array2 = text.Split('/');
+				string text2 = array2[array2.Length - 1];
+				if (text2.StartsWith("WS_") && text2.EndsWith(".txt"))
+				{
+					this.saveDataList.Add(text2);
+				}
+			}
+			this.deleteDataList.Clear();
+			for (int j = 0; j < GameCenterAchievement.usedDataList.Count; j++)
+			{
+				// Cloud files with no local copy are queued for deletion after all uploads.
+				// Up-to-date files are not uploaded.
+				if (!this.saveDataList.Contains(GameCenterAchievement.usedDataList[j].Filename))
+				{
+					this.deleteDataList.Add(GameCenterAchievement.usedDataList[j].Filename);
+				}
+				else if (!this.DataOutdated(GameCenterAchievement.usedDataList[j]))
+				{
+					this.saveDataList.Remove(GameCenterAchievement.usedDataList[j].Filename);
+				}
+			}
+			if (this.saveDataList.Count > 0)
+			{
+				this.StartOpenLoading();
+				PlayerPrefs.SetString("SYNCMODE", "SAVEALL");
+				Debug.Log("BEGIN SAVE ALL: " + this.saveDataList.Count);
+				this.SaveData(this.saveDataList[0]);
+			}
+			else
+			{
+				this.StopOpenLoading();
+			}
+		}
+	}
+
+	public void SaveData(string file)
+	{
+		Debug.Log("CLOUDSAVE: " + file);
+		if (Social.localUser.authenticated)
+		{
+			// Autosaves upload without showing the loading panel.
+			if (!file.Contains("autosave"))
+			{
+				this.StartOpenLoading();
+			}
+			for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+			{
+				if (GameCenterAchievement.usedDataList[i].Filename == file)
+				{
+					if (GameCenterAchievement.usedDataList[i].IsOpen)
+					{
+						Debug.Log("CLOUDSAVE ALREADY OPENED: " + file);
+						// The retry and completion paths read saveDataList[0], so a lone save puts
+						// its file there. With a non-empty list, the file is assumed to already be
+						// the head.
+						if (this.saveDataList.Count <= 0)
+						{
+							this.saveDataList.Add(file);
+						}
+						PlayerPrefs.SetString("CLOUDSAVE", file);
+						this.SaveToCloud(SavedGameRequestStatus.Success, GameCenterAchievement.usedDataList[i]);
+						return;
+					}
+					break;
+				}
+			}
+			Debug.Log("CLOUDSAVE NOT OPENED: " + file);
+			if (this.saveDataList.Count <= 0)
+			{
+				this.saveDataList.Add(file);
+			}
+			PlayerPrefs.SetString("CLOUDSAVE", file);
+			((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(file, DataSource.ReadCacheOrNetwork, true, new ConflictCallback(this.ResolveConflict), new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.SaveToCloud));
+		}
+	}
+
+	private void SaveToCloud(SavedGameRequestStatus status, ISavedGameMetadata gameData)
+	{
+		if (status == SavedGameRequestStatus.Success)
+		{
+			Debug.Log("SAVETOCLOUD: " + gameData.Filename);
+			string preffsText = CommonAPI.ReadFromFile(CommonAPI.GetInternalPath() + "/" + gameData.Filename);
+			string filePrefsKey = CommonAPI.GetFilePrefsKey(gameData.Filename);
+			if (PlayerPrefs.HasKey(filePrefsKey))
+			{
+				// The payload is filename<@@@@@>prefs<@@@@@>contents. Without a prefs key only the
+				// contents are sent, which OnLoadComplete will not accept as three parts.
+				preffsText = gameData.Filename + "<@@@@@>" + PlayerPrefs.GetString(filePrefsKey) + "<@@@@@>" + preffsText;
+			}
+			byte[] bytes = Encoding.ASCII.GetBytes(preffsText);
+			// An empty update leaves the description and cover image unchanged.
+			SavedGameMetadataUpdate updateForMetadata = new SavedGameMetadataUpdate.Builder().Build();
+			((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(gameData, updateForMetadata, bytes, new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.OnSaveComplete));
+		}
+		else
+		{
+			Debug.Log("SAVETOCLOUD " + this.saveDataList[0] + " FAILED: " + status);
+			this.SaveData(this.saveDataList[0]);
+		}
+	}
+
+	private void OnSaveComplete(SavedGameRequestStatus status, ISavedGameMetadata gameData)
+	{
+		if (status == SavedGameRequestStatus.Success)
+		{
+			Debug.Log(gameData.Filename + " SAVE STATUS: " + status);
+			string value = gameData.LastModifiedTimestamp.ToString();
+			PlayerPrefs.SetString(gameData.Filename + "Timestamp", gameData.LastModifiedTimestamp.ToString());
+			// UPDATELOCAL always ends as the time of the most recent successful commit.
+			PlayerPrefs.SetString("UPDATELOCAL", value);
+			PlayerPrefs.SetString("CLOUDSAVE", string.Empty);
+			for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+			{
+				if (GameCenterAchievement.usedDataList[i].Filename == gameData.Filename)
+				{
+					GameCenterAchievement.usedDataList.RemoveAt(i);
+					break;
+				}
+			}
+			GameCenterAchievement.usedDataList.Add(gameData);
+			if (this.syncDelayed)
+			{
+				this.SyncAllData();
+				this.syncDelayed = false;
+			}
+			if (this.saveDataList.Count > 0)
+			{
+				this.saveDataList.RemoveAt(0);
+				Debug.Log("SAVEDATACOUNT (SUBTRACT): " + this.saveDataList.Count);
+				if (this.saveDataList.Count <= 0)
+				{
+					Debug.Log("SAVE ALL FINISHED");
+					this.DeleteUnusedData(false);
+					PlayerPrefs.SetString("SYNCMODE", string.Empty);
+					this.StopOpenLoading();
+				}
+				else
+				{
+					this.SaveData(this.saveDataList[0]);
+				}
+			}
+			else
+			{
+				this.StopOpenLoading();
+			}
+		}
+		else
+		{
+			Debug.Log("SAVE STATUS: " + status);
+			this.SaveData(this.saveDataList[0]);
+		}
+	}
+
+	private bool ResumeInterruptedSave()
+	{
+		if (PlayerPrefs.GetString("CLOUDSAVE", string.Empty) == string.Empty)
+		{
+			Debug.Log("NO INTERRUPTED SAVES");
+			return false;
+		}
+		Debug.Log("INTERRUPTED SAVE: " + PlayerPrefs.GetString("CLOUDSAVE"));
+		this.SaveData(PlayerPrefs.GetString("CLOUDSAVE"));
+		return true;
+	}
+
+	public void StartOpenLoading()
+	{
+		// Only one loading panel and animation exist at a time.
+		if (this.loadingRoutine != null)
+		{
+			return;
+		}
+		Debug.Log("OPEN LOADING START");
+		GameObject ro = this.commonScreenObject.createPrefab(GameObject.Find("Anchor_centre"), "Panel_OpenLoading", "Prefab/Loading/Panel_RestoreLoading", Vector3.zero, Vector3.one, Vector3.zero);
+		UITexture component = this.commonScreenObject.findChild(ro, "RestoreCheckRoot/Circle").GetComponent<UITexture>();
+		this.loadingRoutine = base.StartCoroutine(this.PlayLoadingAnimation(component));
+	}
+
+	private IEnumerator PlayLoadingAnimation(UITexture circleTexture)
+	{
+		float increment = -0.1f;
+		while (true)
+		{
+			// The fill moves by 0.1 every 0.05 s, so one sweep takes about half a second. At
+			// either end the direction flips and invert toggles, so the circle unwinds from the
+			// other side.
+			if (circleTexture.fillAmount != 1f && circleTexture.fillAmount != 0f)
+			{
+				circleTexture.fillAmount += increment;
+			}
+			else
+			{
+				increment *= -1f;
+				circleTexture.invert = !circleTexture.invert;
+				circleTexture.fillAmount += increment;
+			}
+			yield return new WaitForSeconds(0.05f);
+		}
+	}
+
+	public void StopOpenLoading()
+	{
+		if (this.loadingRoutine == null)
+		{
+			return;
+		}
+		Debug.Log("OPEN LOADING STOPPED");
+		base.StopCoroutine(this.loadingRoutine);
+		this.loadingRoutine = null;
+		this.commonScreenObject.destroyPrefabImmediate(GameObject.Find("Panel_OpenLoading"));
+		// Every time the panel closes, any save that is still unopened gets opened in the
+		// background, with outdated files first.
+		this.OpenAllData();
+	}
+}
