@@ -29,11 +29,18 @@ public static class Program
 			}
 			ParameterInfo[] parameters = method.GetParameters();
 			object[] arguments = new object[parameters.Length];
-			for (int i = 0; i < parameters.Length; i++)
+			try
 			{
-				arguments[i] = (i + 1 < words.Length) ? Convert.ChangeType(words[i + 1], parameters[i].ParameterType) : parameters[i].DefaultValue;
+				for (int i = 0; i < parameters.Length; i++)
+				{
+					arguments[i] = (i + 1 < words.Length) ? Convert.ChangeType(words[i + 1], parameters[i].ParameterType) : parameters[i].DefaultValue;
+				}
+				method.Invoke(script, BindingFlags.DoNotWrapExceptions, null, arguments, null);
 			}
-			method.Invoke(script, arguments);
+			catch (Exception exception)
+			{
+				Console.WriteLine(exception);
+			}
 			Program.RunFrames();
 		}
 	}

@@ -235,9 +235,17 @@ namespace UnityEngine
 		internal static void Call(Component component, string method)
 		{
 			MethodInfo info = component.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-			if (info != null)
+			try
 			{
-				info.Invoke(component, null);
+				if (info != null)
+				{
+					info.Invoke(component, BindingFlags.DoNotWrapExceptions, null, null, null);
+				}
+			}
+			catch (Exception exception)
+			{
+				// As in Unity, an exception thrown by a behaviour is logged and the frame goes on.
+				Debug.Log(exception);
 			}
 		}
 	}
