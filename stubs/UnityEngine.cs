@@ -108,10 +108,6 @@ namespace UnityEngine
 
 		public Transform parent
 		{
-			get
-			{
-				return this.parentTransform;
-			}
 			set
 			{
 				this.Detach();
@@ -403,9 +399,10 @@ namespace UnityEngine
 		{
 			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 			{
-				if (assembly.GetType(typeName) != null)
+				Type type = assembly.GetType(typeName);
+				if (type != null)
 				{
-					return assembly.GetType(typeName);
+					return type;
 				}
 			}
 			return null;
