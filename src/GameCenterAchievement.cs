@@ -26,6 +26,7 @@ public class GameCenterAchievement : MonoBehaviour
 	private UIButton googlePlayButton;
 	private UIButton googlePlayButtonLogout;
 	private int openDataCount;
+	private int failedRequests;
 	private bool openStarted;
 	private bool syncDelayed;
 	private bool saveDelayed;
@@ -100,6 +101,7 @@ public class GameCenterAchievement : MonoBehaviour
 		if (Social.localUser.authenticated)
 		{
 			PlayGamesPlatform.Instance.SignOut();
+			GameCenterAchievement.usedDataList.Clear();
 			PlayerPrefs.SetString("GOOGLESIGNEDIN", "FALSE");
 			PlayerPrefs.SetString("GOOGLESIGNINREQUEST", "FALSE");
 		}
@@ -179,9 +181,12 @@ public class GameCenterAchievement : MonoBehaviour
 
 	private void ProcessGetAllData(SavedGameRequestStatus status, List<ISavedGameMetadata> dataList)
 	{
-		// On failure openStarted stays false, so a delayed sync never runs and the panel stays up.
+		// On failure the panel closes and openStarted stays false, so a delayed sync waits for the
+		// next successful fetch.
 		if (status != SavedGameRequestStatus.Success)
 		{
+			Debug.Log("GET ALL DATA ERROR: " + status);
+			this.StopOpenLoading();
 			return;
 		}
 		Debug.Log("GET ALL DATA FINISHED");
@@ -194,8 +199,8 @@ public class GameCenterAchievement : MonoBehaviour
 		this.StopOpenLoading();
 		if (this.syncDelayed)
 		{
-			this.SyncAllData();
 			this.syncDelayed = false;
+			this.SyncAllData();
 		}
 	}
 
@@ -244,21 +249,25 @@ public class GameCenterAchievement : MonoBehaviour
 
 	private void ProcessOpenData(SavedGameRequestStatus status, ISavedGameMetadata data)
 	{
+		// A file that fails to open stays closed, and the chain goes on without it.
 		if (status != SavedGameRequestStatus.Success)
 		{
-			return;
+			Debug.Log("OPEN DATA ERROR: " + status);
 		}
-		Debug.Log("OPEN DATA DEBUG " + data.Filename + ": " + data.IsOpen);
-		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
+		else
 		{
-			if (GameCenterAchievement.usedDataList[i].Filename == data.Filename)
+			Debug.Log("OPEN DATA DEBUG " + data.Filename + ": " + data.IsOpen);
+			for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
 			{
-				// The closed metadata is replaced by the opened one, which moves to the front.
-				GameCenterAchievement.usedDataList.RemoveAt(i);
-				break;
+				if (GameCenterAchievement.usedDataList[i].Filename == data.Filename)
+				{
+					// The closed metadata is replaced by the opened one, which moves to the front.
+					GameCenterAchievement.usedDataList.RemoveAt(i);
+					break;
+				}
 			}
+			GameCenterAchievement.usedDataList.Insert(0, data);
 		}
-		GameCenterAchievement.usedDataList.Insert(0, data);
 		if (this.openDataList.Count > 0)
 		{
 			this.openDataList.RemoveAt(0);
@@ -577,8 +586,11 @@ public class GameCenterAchievement : MonoBehaviour
 		if (status != SavedGameRequestStatus.Success)
 		{
 			Debug.Log("LOAD DATA ERROR: " + status);
-			// On failure the same head of loadDataList is tried again.
-			this.LoadData(this.loadDataList[0]);
+			// On failure the same head of loadDataList is tried again, a few times at most.
+			if (this.RetryRequest(this.loadDataList))
+			{
+				this.LoadData(this.loadDataList[0]);
+			}
 			return;
 		}
 		Debug.Log("CLOUDLOAD: " + file.Filename);
@@ -613,13 +625,13 @@ public class GameCenterAchievement : MonoBehaviour
 		if (status != SavedGameRequestStatus.Success)
 		{
 			Debug.Log("LOAD STATUS: " + status);
-			this.LoadData(this.loadDataList[0]);
+			if (this.RetryRequest(this.loadDataList))
+			{
+				this.LoadData(this.loadDataList[0]);
+			}
 			return;
 		}
-		// Split with a char array splits on any '<', '@' or '>' character, not on the whole
-		// marker. RemoveEmptyEntries drops the empty pieces between them. A field that contains
-		// one of those characters yields more than three parts.
-		string[] array = Encoding.ASCII.GetString(savedData).Split("<@@@@@>".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+		string[] array = Encoding.UTF8.GetString(savedData).Split(new string[] { "<@@@@@>" }, StringSplitOptions.None);
 		// Nothing is written unless there are exactly filename, prefs value and contents, but the
 		// load chain below still moves on.
 		if (array.Length != 3)
@@ -637,6 +649,7 @@ public class GameCenterAchievement : MonoBehaviour
 			PlayerPrefs.SetString(filePrefsKey, array[1]);
 			CommonAPI.WriteToFile(CommonAPI.GetInternalPath() + "/" + array[0], array[2], true);
 		}
+		this.failedRequests = 0;
 		// The head entry is the file just handled, so removing it advances the chain.
 		if (this.loadDataList.Count > 0)
 		{
@@ -758,7 +771,7 @@ public class GameCenterAchievement : MonoBehaviour
 				// contents are sent, which OnLoadComplete will not accept as three parts.
 				preffsText = gameData.Filename + "<@@@@@>" + PlayerPrefs.GetString(filePrefsKey) + "<@@@@@>" + preffsText;
 			}
-			byte[] bytes = Encoding.ASCII.GetBytes(preffsText);
+			byte[] bytes = Encoding.UTF8.GetBytes(preffsText);
 			// An empty update leaves the description and cover image unchanged.
 			SavedGameMetadataUpdate updateForMetadata = new SavedGameMetadataUpdate.Builder().Build();
 			((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(gameData, updateForMetadata, bytes, new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.OnSaveComplete));
@@ -766,7 +779,10 @@ public class GameCenterAchievement : MonoBehaviour
 		else
 		{
 			Debug.Log("SAVETOCLOUD " + this.saveDataList[0] + " FAILED: " + status);
-			this.SaveData(this.saveDataList[0]);
+			if (this.RetryRequest(this.saveDataList))
+			{
+				this.SaveData(this.saveDataList[0]);
+			}
 		}
 	}
 
@@ -775,6 +791,7 @@ public class GameCenterAchievement : MonoBehaviour
 		if (status == SavedGameRequestStatus.Success)
 		{
 			Debug.Log(gameData.Filename + " SAVE STATUS: " + status);
+			this.failedRequests = 0;
 			string value = gameData.LastModifiedTimestamp.ToString();
 			PlayerPrefs.SetString(gameData.Filename + "Timestamp", gameData.LastModifiedTimestamp.ToString());
 			// UPDATELOCAL always ends as the time of the most recent successful commit.
@@ -791,10 +808,10 @@ public class GameCenterAchievement : MonoBehaviour
 			GameCenterAchievement.usedDataList.Add(gameData);
 			if (this.syncDelayed)
 			{
-				this.SyncAllData();
 				this.syncDelayed = false;
+				this.SyncAllData();
 			}
-			if (this.saveDataList.Count > 0)
+			if (this.saveDataList.Count > 0 && this.saveDataList[0] == gameData.Filename)
 			{
 				this.saveDataList.RemoveAt(0);
 				Debug.Log("SAVEDATACOUNT (SUBTRACT): " + this.saveDataList.Count);
@@ -810,7 +827,7 @@ public class GameCenterAchievement : MonoBehaviour
 					this.SaveData(this.saveDataList[0]);
 				}
 			}
-			else
+			else if (this.saveDataList.Count <= 0)
 			{
 				this.StopOpenLoading();
 			}
@@ -818,8 +835,25 @@ public class GameCenterAchievement : MonoBehaviour
 		else
 		{
 			Debug.Log("SAVE STATUS: " + status);
-			this.SaveData(this.saveDataList[0]);
+			if (this.RetryRequest(this.saveDataList))
+			{
+				this.SaveData(this.saveDataList[0]);
+			}
 		}
+	}
+
+	private bool RetryRequest(List<string> chain)
+	{
+		// After three retries in a row the chain stops, and SYNCMODE or CLOUDSAVE, still set, has
+		// the next sync resume it.
+		if (this.failedRequests++ < 3)
+		{
+			return true;
+		}
+		this.failedRequests = 0;
+		chain.Clear();
+		this.StopOpenLoading();
+		return false;
 	}
 
 	private bool ResumeInterruptedSave()

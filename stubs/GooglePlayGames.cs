@@ -179,6 +179,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
 	public enum SavedGameRequestStatus
 	{
 		Success,
+		TimeoutError,
 		BadInputError
 	}
 
@@ -258,8 +259,25 @@ namespace GooglePlayGames.BasicApi.SavedGame
 			});
 		}
 
+		/// <summary>
+		/// An account folder that is gone stands for a service that can't be reached.
+		/// </summary>
+		private static bool Reachable<T>(Action<SavedGameRequestStatus, T> callback)
+		{
+			if (Directory.Exists(GooglePlayGames.PlayGamesPlatform.Account))
+			{
+				return true;
+			}
+			SavedGameClient.Answer(SavedGameRequestStatus.TimeoutError, default(T), callback);
+			return false;
+		}
+
 		private static void WhenOpen<T>(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, T> callback, Func<string, T> work)
 		{
+			if (!SavedGameClient.Reachable(callback))
+			{
+				return;
+			}
 			if (metadata.IsOpen)
 			{
 				SavedGameClient.Answer(SavedGameRequestStatus.Success, work(SavedGameClient.PathOf(metadata.Filename)), callback);
@@ -278,6 +296,10 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
 		public void FetchAllSavedGames(DataSource source, Action<SavedGameRequestStatus, List<ISavedGameMetadata>> callback)
 		{
+			if (!SavedGameClient.Reachable(callback))
+			{
+				return;
+			}
 			string[] files = Directory.GetFiles(GooglePlayGames.PlayGamesPlatform.Account);
 			Array.Sort(files, StringComparer.Ordinal);
 			List<ISavedGameMetadata> list = new List<ISavedGameMetadata>();
@@ -293,6 +315,10 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
 		public void OpenWithManualConflictResolution(string filename, DataSource source, bool prefetchDataOnConflict, ConflictCallback conflictCallback, Action<SavedGameRequestStatus, ISavedGameMetadata> completedCallback)
 		{
+			if (!SavedGameClient.Reachable(completedCallback))
+			{
+				return;
+			}
 			string path = SavedGameClient.PathOf(filename);
 			if (!File.Exists(path))
 			{

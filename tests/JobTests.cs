@@ -23,7 +23,7 @@ public class JobTests
 		return File.ReadAllText(Path.Combine(device, "PlayerPrefs.txt"));
 	}
 
-	private static string Run(string device, string cloud, params string[] commands)
+	private static string Run(string device, string cloud, params object[] steps)
 	{
 		ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "example.dll"));
 		start.RedirectStandardInput = true;
@@ -32,9 +32,27 @@ public class JobTests
 		start.Environment["PLAY_GAMES_CLOUD"] = cloud;
 		using (Process process = Process.Start(start))
 		{
-			process.StandardInput.Write(string.Join("\n", commands));
+			string output = string.Empty;
+			foreach (object step in steps)
+			{
+				if (step is Action action)
+				{
+					// An unknown command is answered once the commands before it have run.
+					process.StandardInput.WriteLine("#");
+					string line;
+					while ((line = process.StandardOutput.ReadLine()) != "NO SUCH COMMAND: #")
+					{
+						output += line + "\n";
+					}
+					action();
+				}
+				else
+				{
+					process.StandardInput.WriteLine(step);
+				}
+			}
 			process.StandardInput.Close();
-			string output = process.StandardOutput.ReadToEnd();
+			output += process.StandardOutput.ReadToEnd();
 			process.WaitForExit();
 			Assert.Equal(0, process.ExitCode);
 			return output;
@@ -73,11 +91,11 @@ public class JobTests
 	[Fact]
 	public void SyncUploadsToAnEmptyCloudLoadsIntoAnEmptyDeviceAndAsksOtherwise()
 	{
-		JobTests.Run(JobTests.NewDevice("WS_a=1\nWS_b=2\n", "WS_a.txt", "alpha", "WS_b.txt", "beta"), this.cloud, "SyncAllData");
+		JobTests.Run(JobTests.NewDevice("WS_a=1\nWS_b=\n", "WS_a.txt", "alpha", "WS_b.txt", "b<é>@ta"), this.cloud, "SyncAllData");
 		Assert.Equal("WS_a.txt<@@@@@>1<@@@@@>alpha", File.ReadAllText(Path.Combine(this.cloud, "WS_a.txt")));
 		string empty = JobTests.NewDevice(string.Empty);
 		JobTests.Run(empty, this.cloud, "SyncAllData");
-		Assert.Equal("beta", File.ReadAllText(Path.Combine(empty, "WS_b.txt")));
+		Assert.Equal("b<é>@ta", File.ReadAllText(Path.Combine(empty, "WS_b.txt")));
 		Assert.Contains("WS_a=1", JobTests.Prefs(empty));
 		string other = JobTests.NewDevice("WS_c=3\n", "WS_c.txt", "charlie");
 		Assert.Contains("SHOW ICLOUD MENU", JobTests.Run(other, this.cloud, "SyncAllData"));
@@ -136,5 +154,24 @@ public class JobTests
 		Assert.Contains("READ ERROR: 1", JobTests.Run(device, this.cloud, "LoadAllCloudData true"));
 		Assert.False(File.Exists(Path.Combine(device, "WS_a.txt")));
 		Assert.Equal("bravo", File.ReadAllText(Path.Combine(device, "WS_b.txt")));
+	}
+
+	[Fact]
+	public void OutOfReachOfTheAccountTheLoadingPanelClosesAndTheNextSyncResumesTheLoad()
+	{
+		string offline = this.cloud + ".off";
+		Action goOffline = () => Directory.Move(this.cloud, offline);
+		string device = JobTests.NewDevice("WS_a=1\n", "WS_a.txt", "alpha", "WS_b.txt", "bravo", "WS_autosave.txt", "auto");
+		string output = JobTests.Run(device, this.cloud, goOffline, "SignIn");
+		Directory.Move(offline, this.cloud);
+		Assert.Contains("OPEN LOADING STOPPED", output.Substring(output.LastIndexOf("GET ALL DATA")));
+		File.WriteAllText(Path.Combine(this.cloud, "WS_a.txt"), "WS_a.txt<@@@@@>5<@@@@@>cloud");
+		output = JobTests.Run(device, this.cloud, "SaveData WS_autosave.txt", goOffline, "SaveData WS_b.txt", "LoadAllCloudData true");
+		Directory.Move(offline, this.cloud);
+		int load = output.IndexOf("LOAD ALL DATA");
+		Assert.Contains("OPEN LOADING STOPPED", output.Substring(output.IndexOf("CLOUDSAVE: WS_b.txt"), load - output.IndexOf("CLOUDSAVE: WS_b.txt")));
+		Assert.Contains("OPEN LOADING STOPPED", output.Substring(load));
+		JobTests.Run(device, this.cloud, "SyncAllData");
+		Assert.Equal("cloud", File.ReadAllText(Path.Combine(device, "WS_a.txt")));
 	}
 }
