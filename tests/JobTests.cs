@@ -168,8 +168,9 @@ public class JobTests
 		File.WriteAllText(Path.Combine(this.cloud, "WS_a.txt"), "WS_a.txt<@@@@@>5<@@@@@>cloud");
 		output = JobTests.Run(device, this.cloud, "SaveData WS_autosave.txt", goOffline, "SaveData WS_b.txt", "LoadAllCloudData true");
 		Directory.Move(offline, this.cloud);
+		int save = output.IndexOf("CLOUDSAVE: WS_b.txt");
 		int load = output.IndexOf("LOAD ALL DATA");
-		Assert.Contains("OPEN LOADING STOPPED", output.Substring(output.IndexOf("CLOUDSAVE: WS_b.txt"), load - output.IndexOf("CLOUDSAVE: WS_b.txt")));
+		Assert.Contains("OPEN LOADING STOPPED", output.Substring(save, load - save));
 		Assert.Contains("OPEN LOADING STOPPED", output.Substring(load));
 		JobTests.Run(device, this.cloud, "SyncAllData");
 		Assert.Equal("cloud", File.ReadAllText(Path.Combine(device, "WS_a.txt")));
