@@ -150,8 +150,7 @@ public class GameCenterAchievement : MonoBehaviour
 		foreach (Achievement achievement in this.game.getGameData().getAchievementList())
 		{
 			CommonAPI.debug("ACHIEVEMENTS: " + achievement.getAchivementRefID());
-			bool flag = this.shopMenuController.checkUnlockCondition(achievement.getSuccessCondition(), achievement.getReqCount(), achievement.getCheckString(), achievement.getCheckNum(), 0);
-			if (flag)
+			if (this.shopMenuController.checkUnlockCondition(achievement.getSuccessCondition(), achievement.getReqCount(), achievement.getCheckString(), achievement.getCheckNum(), 0))
 			{
 				CommonAPI.debug("completed");
 				CommonAPI.debug("String check: " + achievement.getSteamID());
@@ -373,19 +372,19 @@ public class GameCenterAchievement : MonoBehaviour
 
 	private void DeleteUnusedLocalData()
 	{
-		foreach (string text in Directory.GetFiles(CommonAPI.GetInternalPath()))
+		foreach (string path in Directory.GetFiles(CommonAPI.GetInternalPath()))
 		{
-			string[] array2 = text.Split('/');
-			string text2 = array2[array2.Length - 1];
+			string[] pathParts = path.Split('/');
+			string fileName = pathParts[pathParts.Length - 1];
 			// Only WS_*.txt files with no cloud counterpart are removed, along with their prefs
 			// keys.
-			if (text2.StartsWith("WS_") && text2.EndsWith(".txt") && !this.CloudDataUsed(text2))
+			if (fileName.StartsWith("WS_") && fileName.EndsWith(".txt") && !this.CloudDataUsed(fileName))
 			{
-				System.IO.File.Delete(CommonAPI.GetInternalPath() + "/" + text2);
-				string filePrefsKey = CommonAPI.GetFilePrefsKey(text2);
+				File.Delete(CommonAPI.GetInternalPath() + "/" + fileName);
+				string filePrefsKey = CommonAPI.GetFilePrefsKey(fileName);
 				Debug.Log("DELETELOCAL: " + filePrefsKey);
 				PlayerPrefs.DeleteKey(filePrefsKey);
-				PlayerPrefs.DeleteKey(text2 + "Timestamp");
+				PlayerPrefs.DeleteKey(fileName + "Timestamp");
 			}
 		}
 	}
@@ -404,25 +403,25 @@ public class GameCenterAchievement : MonoBehaviour
 
 	private bool DataOutdated(ISavedGameMetadata data)
 	{
-		DateTime dateTime = data.LastModifiedTimestamp;
+		DateTime cloudTime = data.LastModifiedTimestamp;
 		// LastModifiedTimestamp.ToString() keeps only whole seconds, so milliseconds are dropped
 		// before comparing with the stored string. For example, 12:00:05.700 becomes 12:00:05, and
 		// a stored 12:00:05 or 12:00:06 both count as up to date.
-		dateTime = dateTime.AddMilliseconds(-(double)data.LastModifiedTimestamp.Millisecond);
-		DateTime result = new DateTime();
-		bool flag = false;
+		cloudTime = cloudTime.AddMilliseconds(-data.LastModifiedTimestamp.Millisecond);
+		DateTime localTime;
+		bool outdated;
 		// A missing or unparsable stored timestamp always counts as outdated.
-		if (!DateTime.TryParse(PlayerPrefs.GetString(data.Filename + "Timestamp", string.Empty), out result))
+		if (!DateTime.TryParse(PlayerPrefs.GetString(data.Filename + "Timestamp", string.Empty), out localTime))
 		{
-			flag = true;
+			outdated = true;
 		}
 		else
 		{
 			// This uses the same one-second allowance as the check in SyncAllData.
-			flag = (dateTime != result && dateTime.AddSeconds(1.0) != result);
+			outdated = cloudTime != localTime && cloudTime.AddSeconds(1.0) != localTime;
 		}
-		Debug.Log("LOCAL DATA " + data.Filename + " OUTDATED: " + flag);
-		return flag;
+		Debug.Log("LOCAL DATA " + data.Filename + " OUTDATED: " + outdated);
+		return outdated;
 	}
 
 	public void SyncAllData()
@@ -439,9 +438,9 @@ public class GameCenterAchievement : MonoBehaviour
 			this.syncDelayed = true;
 			return;
 		}
-		DateTime result = new DateTime();
-		bool flag = DateTime.TryParse(PlayerPrefs.GetString("UPDATELOCAL", string.Empty), out result);
-		bool flag2 = GameCenterAchievement.usedDataList.Count > 0;
+		DateTime localTimestamp;
+		bool localSynced = DateTime.TryParse(PlayerPrefs.GetString("UPDATELOCAL", string.Empty), out localTimestamp);
+		bool cloudHasData = GameCenterAchievement.usedDataList.Count > 0;
 		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
 		{
 			Debug.Log("SYNC DATA: " + GameCenterAchievement.usedDataList[i].Filename + " - (" + GameCenterAchievement.usedDataList[i].LastModifiedTimestamp + ")");
@@ -452,10 +451,10 @@ public class GameCenterAchievement : MonoBehaviour
 				this.cloudTimestamp = GameCenterAchievement.usedDataList[i].LastModifiedTimestamp;
 			}
 		}
-		this.cloudTimestamp = this.cloudTimestamp.AddMilliseconds(-(double)this.cloudTimestamp.Millisecond);
-		Debug.Log("LOCAL TIMESTAMP " + flag + ": " + result.ToString() + "-" + result.Millisecond);
-		Debug.Log("CLOUD TIMESTAMP " + flag2 + ": " + this.cloudTimestamp.ToString() + "-" + this.cloudTimestamp.Millisecond);
-		Debug.Log("TIMESTAMP EQUAL: " + (this.cloudTimestamp == result || this.cloudTimestamp.AddSeconds(1.0) == result));
+		this.cloudTimestamp = this.cloudTimestamp.AddMilliseconds(-this.cloudTimestamp.Millisecond);
+		Debug.Log("LOCAL TIMESTAMP " + localSynced + ": " + localTimestamp.ToString() + "-" + localTimestamp.Millisecond);
+		Debug.Log("CLOUD TIMESTAMP " + cloudHasData + ": " + this.cloudTimestamp.ToString() + "-" + this.cloudTimestamp.Millisecond);
+		Debug.Log("TIMESTAMP EQUAL: " + (this.cloudTimestamp == localTimestamp || this.cloudTimestamp.AddSeconds(1.0) == localTimestamp));
 		// SYNCMODE persists across restarts, so an unfinished bulk save or load resumes here. It
 		// is cleared only when the chain finishes.
 		if (PlayerPrefs.GetString("SYNCMODE") == "SAVEALL")
@@ -477,16 +476,16 @@ public class GameCenterAchievement : MonoBehaviour
 		else
 		{
 			// With no cloud saves, all local files are uploaded.
-			if (!flag2)
+			if (!cloudHasData)
 			{
 				this.SaveAllLocalData();
 				return;
 			}
 			// The player is asked only when the newest cloud change differs from the last recorded
 			// sync.
-			if (flag2 && flag)
+			if (cloudHasData && localSynced)
 			{
-				if (this.cloudTimestamp != result && this.cloudTimestamp.AddSeconds(1.0) != result)
+				if (this.cloudTimestamp != localTimestamp && this.cloudTimestamp.AddSeconds(1.0) != localTimestamp)
 				{
 					GameObject.Find("ViewController").GetComponent<ViewController>().showICloudMenu(false);
 				}
@@ -494,7 +493,7 @@ public class GameCenterAchievement : MonoBehaviour
 			}
 			// With no sync recorded yet, cloud data is loaded silently only into an empty local
 			// store.
-			if (flag2 && !flag)
+			if (cloudHasData && !localSynced)
 			{
 				if (CommonAPI.LocalEmpty())
 				{
@@ -562,7 +561,7 @@ public class GameCenterAchievement : MonoBehaviour
 	{
 		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
 		{
-			if (!(GameCenterAchievement.usedDataList[i].Filename != fileName))
+			if (GameCenterAchievement.usedDataList[i].Filename == fileName)
 			{
 				if (GameCenterAchievement.usedDataList[i].IsOpen)
 				{
@@ -598,7 +597,7 @@ public class GameCenterAchievement : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = false;
+		bool replaced = false;
 		for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
 		{
 			if (GameCenterAchievement.usedDataList[i].Filename == file.Filename)
@@ -607,13 +606,13 @@ public class GameCenterAchievement : MonoBehaviour
 				// An already open one is left in place.
 				if (!GameCenterAchievement.usedDataList[i].IsOpen)
 				{
-					flag = true;
+					replaced = true;
 					GameCenterAchievement.usedDataList.RemoveAt(i);
 				}
 				break;
 			}
 		}
-		if (flag)
+		if (replaced)
 		{
 			GameCenterAchievement.usedDataList.Insert(0, file);
 		}
@@ -631,23 +630,23 @@ public class GameCenterAchievement : MonoBehaviour
 			}
 			return;
 		}
-		string[] array = Encoding.UTF8.GetString(savedData).Split(new string[] { "<@@@@@>" }, StringSplitOptions.None);
+		string[] parts = Encoding.UTF8.GetString(savedData).Split(new string[] { "<@@@@@>" }, StringSplitOptions.None);
 		// Nothing is written unless there are exactly filename, prefs value and contents, but the
 		// load chain below still moves on.
-		if (array.Length != 3)
+		if (parts.Length != 3)
 		{
-			Debug.Log("READ ERROR: " + array.Length);
-			for (int i = 0; i < array.Length; i++)
+			Debug.Log("READ ERROR: " + parts.Length);
+			for (int i = 0; i < parts.Length; i++)
 			{
-				Debug.Log("READ ERROR: " + array[i]);
+				Debug.Log("READ ERROR: " + parts[i]);
 			}
 		}
 		else
 		{
-			Debug.Log(array[0] + " LOAD STATUS: " + status);
-			string filePrefsKey = CommonAPI.GetFilePrefsKey(array[0]);
-			PlayerPrefs.SetString(filePrefsKey, array[1]);
-			CommonAPI.WriteToFile(CommonAPI.GetInternalPath() + "/" + array[0], array[2], true);
+			Debug.Log(parts[0] + " LOAD STATUS: " + status);
+			string filePrefsKey = CommonAPI.GetFilePrefsKey(parts[0]);
+			PlayerPrefs.SetString(filePrefsKey, parts[1]);
+			CommonAPI.WriteToFile(CommonAPI.GetInternalPath() + "/" + parts[0], parts[2], true);
 		}
 		this.failedRequests = 0;
 		// The head entry is the file just handled, so removing it advances the chain.
@@ -680,13 +679,13 @@ public class GameCenterAchievement : MonoBehaviour
 		{
 			string[] files = Directory.GetFiles(CommonAPI.GetInternalPath());
 			this.saveDataList.Clear();
-			foreach (string text in files)
+			foreach (string path in files)
 			{
-				string[] array2 = text.Split('/');
-				string text2 = array2[array2.Length - 1];
-				if (text2.StartsWith("WS_") && text2.EndsWith(".txt"))
+				string[] pathParts = path.Split('/');
+				string fileName = pathParts[pathParts.Length - 1];
+				if (fileName.StartsWith("WS_") && fileName.EndsWith(".txt"))
 				{
-					this.saveDataList.Add(text2);
+					this.saveDataList.Add(fileName);
 				}
 			}
 			this.deleteDataList.Clear();
@@ -763,15 +762,15 @@ public class GameCenterAchievement : MonoBehaviour
 		if (status == SavedGameRequestStatus.Success)
 		{
 			Debug.Log("SAVETOCLOUD: " + gameData.Filename);
-			string preffsText = CommonAPI.ReadFromFile(CommonAPI.GetInternalPath() + "/" + gameData.Filename);
+			string payload = CommonAPI.ReadFromFile(CommonAPI.GetInternalPath() + "/" + gameData.Filename);
 			string filePrefsKey = CommonAPI.GetFilePrefsKey(gameData.Filename);
 			if (PlayerPrefs.HasKey(filePrefsKey))
 			{
 				// The payload is filename<@@@@@>prefs<@@@@@>contents. Without a prefs key only the
 				// contents are sent, which OnLoadComplete will not accept as three parts.
-				preffsText = gameData.Filename + "<@@@@@>" + PlayerPrefs.GetString(filePrefsKey) + "<@@@@@>" + preffsText;
+				payload = gameData.Filename + "<@@@@@>" + PlayerPrefs.GetString(filePrefsKey) + "<@@@@@>" + payload;
 			}
-			byte[] bytes = Encoding.UTF8.GetBytes(preffsText);
+			byte[] bytes = Encoding.UTF8.GetBytes(payload);
 			// An empty update leaves the description and cover image unchanged.
 			SavedGameMetadataUpdate updateForMetadata = new SavedGameMetadataUpdate.Builder().Build();
 			((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(gameData, updateForMetadata, bytes, new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.OnSaveComplete));
@@ -792,10 +791,10 @@ public class GameCenterAchievement : MonoBehaviour
 		{
 			Debug.Log(gameData.Filename + " SAVE STATUS: " + status);
 			this.failedRequests = 0;
-			string value = gameData.LastModifiedTimestamp.ToString();
-			PlayerPrefs.SetString(gameData.Filename + "Timestamp", gameData.LastModifiedTimestamp.ToString());
+			string timestamp = gameData.LastModifiedTimestamp.ToString();
+			PlayerPrefs.SetString(gameData.Filename + "Timestamp", timestamp);
 			// UPDATELOCAL always ends as the time of the most recent successful commit.
-			PlayerPrefs.SetString("UPDATELOCAL", value);
+			PlayerPrefs.SetString("UPDATELOCAL", timestamp);
 			PlayerPrefs.SetString("CLOUDSAVE", string.Empty);
 			for (int i = 0; i < GameCenterAchievement.usedDataList.Count; i++)
 			{
@@ -876,9 +875,9 @@ public class GameCenterAchievement : MonoBehaviour
 			return;
 		}
 		Debug.Log("OPEN LOADING START");
-		GameObject ro = this.commonScreenObject.createPrefab(GameObject.Find("Anchor_centre"), "Panel_OpenLoading", "Prefab/Loading/Panel_RestoreLoading", Vector3.zero, Vector3.one, Vector3.zero);
-		UITexture component = this.commonScreenObject.findChild(ro, "RestoreCheckRoot/Circle").GetComponent<UITexture>();
-		this.loadingRoutine = base.StartCoroutine(this.PlayLoadingAnimation(component));
+		GameObject panel = this.commonScreenObject.createPrefab(GameObject.Find("Anchor_centre"), "Panel_OpenLoading", "Prefab/Loading/Panel_RestoreLoading", Vector3.zero, Vector3.one, Vector3.zero);
+		UITexture circleTexture = this.commonScreenObject.findChild(panel, "RestoreCheckRoot/Circle").GetComponent<UITexture>();
+		this.loadingRoutine = this.StartCoroutine(this.PlayLoadingAnimation(circleTexture));
 	}
 
 	private IEnumerator PlayLoadingAnimation(UITexture circleTexture)
@@ -910,7 +909,7 @@ public class GameCenterAchievement : MonoBehaviour
 			return;
 		}
 		Debug.Log("OPEN LOADING STOPPED");
-		base.StopCoroutine(this.loadingRoutine);
+		this.StopCoroutine(this.loadingRoutine);
 		this.loadingRoutine = null;
 		this.commonScreenObject.destroyPrefabImmediate(GameObject.Find("Panel_OpenLoading"));
 		// Every time the panel closes, any save that is still unopened gets opened in the
