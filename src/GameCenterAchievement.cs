@@ -175,7 +175,7 @@ public class GameCenterAchievement : MonoBehaviour
 			return;
 		}
 		this.openStarted = false;
-		((PlayGamesPlatform)Social.Active).SavedGame.FetchAllSavedGames(DataSource.ReadCacheOrNetwork, new Action<SavedGameRequestStatus, List<ISavedGameMetadata>>(this.ProcessGetAllData));
+		((PlayGamesPlatform)Social.Active).SavedGame.FetchAllSavedGames(DataSource.ReadCacheOrNetwork, this.ProcessGetAllData);
 	}
 
 	private void ProcessGetAllData(SavedGameRequestStatus status, List<ISavedGameMetadata> dataList)
@@ -243,7 +243,7 @@ public class GameCenterAchievement : MonoBehaviour
 		{
 			return;
 		}
-		((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(file, DataSource.ReadCacheOrNetwork, true, new ConflictCallback(this.ResolveConflict), new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.ProcessOpenData));
+		((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(file, DataSource.ReadCacheOrNetwork, true, this.ResolveConflict, this.ProcessOpenData);
 	}
 
 	private void ProcessOpenData(SavedGameRequestStatus status, ISavedGameMetadata data)
@@ -346,7 +346,7 @@ public class GameCenterAchievement : MonoBehaviour
 				}
 				else
 				{
-					((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(GameCenterAchievement.usedDataList[i].Filename, DataSource.ReadCacheOrNetwork, true, new ConflictCallback(this.ResolveConflict), new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.DeleteData));
+					((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(GameCenterAchievement.usedDataList[i].Filename, DataSource.ReadCacheOrNetwork, true, this.ResolveConflict, this.DeleteData);
 				}
 				// Step back so the element shifted into slot i is not skipped.
 				GameCenterAchievement.usedDataList.RemoveAt(i);
@@ -571,7 +571,7 @@ public class GameCenterAchievement : MonoBehaviour
 				else
 				{
 					Debug.Log("LOAD DATA NOT OPENED: " + GameCenterAchievement.usedDataList[i].Filename);
-					((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(GameCenterAchievement.usedDataList[i].Filename, DataSource.ReadCacheOrNetwork, true, new ConflictCallback(this.ResolveConflict), new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.LoadFromCloud));
+					((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(GameCenterAchievement.usedDataList[i].Filename, DataSource.ReadCacheOrNetwork, true, this.ResolveConflict, this.LoadFromCloud);
 				}
 				// The file's timestamp is stored before its data is read.
 				PlayerPrefs.SetString(GameCenterAchievement.usedDataList[i].Filename + "Timestamp", GameCenterAchievement.usedDataList[i].LastModifiedTimestamp.ToString());
@@ -616,7 +616,7 @@ public class GameCenterAchievement : MonoBehaviour
 		{
 			GameCenterAchievement.usedDataList.Insert(0, file);
 		}
-		((PlayGamesPlatform)Social.Active).SavedGame.ReadBinaryData(file, new Action<SavedGameRequestStatus, byte[]>(this.OnLoadComplete));
+		((PlayGamesPlatform)Social.Active).SavedGame.ReadBinaryData(file, this.OnLoadComplete);
 	}
 
 	private void OnLoadComplete(SavedGameRequestStatus status, byte[] savedData)
@@ -753,7 +753,7 @@ public class GameCenterAchievement : MonoBehaviour
 				this.saveDataList.Add(file);
 			}
 			PlayerPrefs.SetString("CLOUDSAVE", file);
-			((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(file, DataSource.ReadCacheOrNetwork, true, new ConflictCallback(this.ResolveConflict), new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.SaveToCloud));
+			((PlayGamesPlatform)Social.Active).SavedGame.OpenWithManualConflictResolution(file, DataSource.ReadCacheOrNetwork, true, this.ResolveConflict, this.SaveToCloud);
 		}
 	}
 
@@ -773,7 +773,7 @@ public class GameCenterAchievement : MonoBehaviour
 			byte[] bytes = Encoding.UTF8.GetBytes(payload);
 			// An empty update leaves the description and cover image unchanged.
 			SavedGameMetadataUpdate updateForMetadata = new SavedGameMetadataUpdate.Builder().Build();
-			((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(gameData, updateForMetadata, bytes, new Action<SavedGameRequestStatus, ISavedGameMetadata>(this.OnSaveComplete));
+			((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(gameData, updateForMetadata, bytes, this.OnSaveComplete);
 		}
 		else
 		{
